@@ -19,8 +19,9 @@ namespace obrolix.DataDesigner.RemoteController
 
         public string getProposedNameForDataSource(string dataSourceType)
         {
+            List<DataSourceRC.Record> taken = records();
             int n = 1;
-            while (records().Any(r => r.Name == dataSourceType + n)) n++;
+            while (taken.Any(r => r.Name == dataSourceType + n)) n++;
             return dataSourceType + n;
         }
 
