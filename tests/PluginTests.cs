@@ -105,6 +105,9 @@ namespace CSVDataEngine.Tests
             Assert.Equal(new object[] { "Apple", "1" }, table.Rows[0].ItemArray);
             Assert.Equal("Pear", table.Rows[1]["Name"]);
             Assert.Equal(2, table.Rows.Count);
+
+            fixedSource("Empty", csv("empty.csv", "")).loadData();
+            Assert.Equal(0, record("Empty").Table.Columns.Count);
         }
 
         [Fact]

@@ -138,7 +138,10 @@ namespace CSVDataEngine
 
 
                 //die erste Zeile enthaelt die Columnennamen
-                string[] headers = sr.ReadLine().Split(splittingChar);
+                string headerLine = sr.ReadLine();
+                // An empty file has no header line and gives an empty table.
+                if (headerLine == null) return dtResult;
+                string[] headers = headerLine.Split(splittingChar);
 
                 //erzeuge nun die Columns der Datentabelle
                 foreach (string header in headers)
