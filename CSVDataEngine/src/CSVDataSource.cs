@@ -13,19 +13,19 @@ namespace CSVDataEngine
     /// </summary>
     public class CSVDataSource : IDataSource
     {
-        private string Name_thevalue = null;
-        private string FixedFilePath_thevalue = null;
-        private string DataFieldFilePath_thevalue = null;
-        private bool UseFixedFilePath_thevalue = false;
-        private string Username_thevalue = null;
-        private string Password_thevalue = null;
-        public string Name { get { return Name_thevalue; } set { Name_thevalue = value; } }
-        public string FixedFilePath { get { return FixedFilePath_thevalue; } set { FixedFilePath_thevalue = value; } }
-        public string DataFieldFilePath { get { return DataFieldFilePath_thevalue; } set { DataFieldFilePath_thevalue = value; } }
-        public bool UseFixedFilePath { get { return UseFixedFilePath_thevalue; } set { UseFixedFilePath_thevalue = value; } }
+        private string name = null;
+        private string fixedFilePath = null;
+        private string dataFieldFilePath = null;
+        private bool useFixedFilePath = false;
+        private string username = null;
+        private string password = null;
+        public string Name { get { return name; } set { name = value; } }
+        public string FixedFilePath { get { return fixedFilePath; } set { fixedFilePath = value; } }
+        public string DataFieldFilePath { get { return dataFieldFilePath; } set { dataFieldFilePath = value; } }
+        public bool UseFixedFilePath { get { return useFixedFilePath; } set { useFixedFilePath = value; } }
 
-        public string Username { get { return Username_thevalue; } set { Username_thevalue = value; } }
-        public string Password { get { return Password_thevalue; } set { Password_thevalue = value; } }
+        public string Username { get { return username; } set { username = value; } }
+        public string Password { get { return password; } set { password = value; } }
 
         //erzeugt alle benoetigten Felder
         public void initColumns()
@@ -192,18 +192,18 @@ namespace CSVDataEngine
 
 
 
-        private static void fillCredsNoCrypto(string UserName, string PassWord, NetworkCredential creds)
+        private static void fillCredsNoCrypto(string userName, string password, NetworkCredential creds)
         {
             // Placeholders are resolved first and the result is trimmed, so stray spaces around
             // the value are dropped.
-            creds.UserName = dox42RemoteController.Instance.getCoreRC().replaceDataFieldsInString(UserName).Trim();
-            creds.Password = dox42RemoteController.Instance.getCoreRC().replaceDataFieldsInString(PassWord).Trim();
+            creds.UserName = dox42RemoteController.Instance.getCoreRC().replaceDataFieldsInString(userName).Trim();
+            creds.Password = dox42RemoteController.Instance.getCoreRC().replaceDataFieldsInString(password).Trim();
         }
 
-        private static void fillCredsCrypto(string UserName, string PassWord, NetworkCredential creds)
+        private static void fillCredsCrypto(string userName, string password, NetworkCredential creds)
         {
-            creds.UserName = dox42RemoteController.Instance.getCoreRC().replaceCryptoDataFieldsInString(UserName).Trim();
-            creds.Password = dox42RemoteController.Instance.getCoreRC().replaceCryptoDataFieldsInString(PassWord).Trim();
+            creds.UserName = dox42RemoteController.Instance.getCoreRC().replaceCryptoDataFieldsInString(userName).Trim();
+            creds.Password = dox42RemoteController.Instance.getCoreRC().replaceCryptoDataFieldsInString(password).Trim();
         }
     }
 
