@@ -65,10 +65,10 @@ namespace obrolix.CustomDataSourceKit.RemoteController
             return dox42DataDesigner;
         }
 
-        private static Assembly getLoadedAssembly(string assName)
+        private static Assembly getLoadedAssembly(string assemblyName)
         {
-            var allAssembilies = AppDomain.CurrentDomain.GetAssemblies();
-            var result = allAssembilies.Where(ass => ass.FullName.ToLower().StartsWith(assName.ToLower()));
+            var allAssemblies = AppDomain.CurrentDomain.GetAssemblies();
+            var result = allAssemblies.Where(assembly => assembly.FullName.ToLower().StartsWith(assemblyName.ToLower()));
             // First throws InvalidOperationException when no loaded assembly matches; nothing is
             // cached in that case.
             return result.First();
@@ -107,10 +107,10 @@ namespace obrolix.CustomDataSourceKit.RemoteController
         }
         public IParserRC getParserRC(String commandstring = "")
         {
-            IParserRC _ParserRC = (IParserRC)Instance.getdox42Core().CreateInstance(ParserRC);
+            IParserRC parserRC = (IParserRC)Instance.getdox42Core().CreateInstance(ParserRC);
             // An empty string leaves the parser's default CommandString untouched.
-            if (commandstring != "") _ParserRC.CommandString = commandstring;
-            return _ParserRC;
+            if (commandstring != "") parserRC.CommandString = commandstring;
+            return parserRC;
         }
 
         public IAddInRC getAddInRC()
