@@ -159,7 +159,7 @@ namespace CSVDataEngine
                     string[] rowvals = sr.ReadLine().Split(splittingChar);
                     // A row with more fields than there are headers makes Rows.Add throw; a
                     // shorter row leaves its remaining columns empty.
-                    dtResult.Rows.Add((object[])rowvals);
+                    dtResult.Rows.Add(rowvals);
                 }
                 return dtResult;
             }
