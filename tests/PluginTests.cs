@@ -107,7 +107,7 @@ namespace CSVDataEngine.Tests
             Assert.Equal(2, table.Rows.Count);
 
             fixedSource("Empty", csv("empty.csv", "")).loadData();
-            Assert.Equal(0, record("Empty").Table.Columns.Count);
+            Assert.Empty(record("Empty").Table.Columns);
         }
 
         [Fact]
